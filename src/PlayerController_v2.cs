@@ -201,36 +201,32 @@ public class PlayerController_v2 : MonoBehaviour {
         print(filePath);
         if (System.IO.File.Exists(filePath)) {
             print("Loading the File");
-            System.Runtime.Serialization.Formatters.Binary.BinaryFormatter loadBf = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
             System.IO.FileStream openFile = System.IO.File.Open(filePath, System.IO.FileMode.Open);
-            List<HighScoreData> loadScores = (List<HighScoreData>)loadBf.Deserialize(openFile);
+            List<HighScoreData> loadScores = HighScoreData.ReadList(openFile);
 
             openFile.Close();
 
             loadScores.Add(new HighScoreData(playerName, playerScore));
 
             openFile = System.IO.File.Create(filePath);
-            loadBf.Serialize(openFile, loadScores);
+            HighScoreData.WriteList(openFile, loadScores);
             openFile.Close();
         }
         else {
-            System.Runtime.Serialization.Formatters.Binary.BinaryFormatter saveBf = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
             System.IO.FileStream createFile = System.IO.File.Create(filePath);
 
             List<HighScoreData> newScores = new List<HighScoreData>();
             newScores.Add(new HighScoreData(playerName, playerScore));
 
-            saveBf.Serialize(createFile, newScores);
+            HighScoreData.WriteList(createFile, newScores);
             createFile.Close();
         }
     }
     public void Load() {
         string filePath = Application.persistentDataPath + "/localHighscore.dat";
         if (System.IO.File.Exists(filePath)) {
-            System.Runtime.Serialization.Formatters.Binary.BinaryFormatter loadBf = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
-
             System.IO.FileStream openFile = System.IO.File.Open(filePath, System.IO.FileMode.Open);
-            List<HighScoreData> loadScores = (List<HighScoreData>)loadBf.Deserialize(openFile);
+            List<HighScoreData> loadScores = HighScoreData.ReadList(openFile);
             print(loadScores.Count);
 
             openFile.Close();

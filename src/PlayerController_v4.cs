@@ -1,6 +1,5 @@
 using System.IO;
 using System.Diagnostics;
-using System.Runtime.Serialization.Formatters.Binary;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -362,10 +361,8 @@ public class PlayerController_v4 : MonoBehaviour {
     private void Load() {
         string filePath = Application.persistentDataPath + "/localHighscore.dat";
         if (File.Exists(filePath)) {
-            BinaryFormatter loadBf = new BinaryFormatter();
-
             FileStream openFile = File.Open(filePath, FileMode.Open);
-            System.Collections.Generic.List<HighScoreData> loadScores = (System.Collections.Generic.List<HighScoreData>)loadBf.Deserialize(openFile);
+            System.Collections.Generic.List<HighScoreData> loadScores = HighScoreData.ReadList(openFile);
             highScore = loadScores[0].score;
 
             openFile.Close();

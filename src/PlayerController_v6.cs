@@ -3,7 +3,6 @@ using UnityEngine;
 using System.Diagnostics;
 using UnityEngine.UI;
 using System.IO;
-using System.Runtime.Serialization.Formatters.Binary;
 using UnityEngine.SceneManagement;
 
 public class PlayerController_v6 : MonoBehaviour
@@ -664,9 +663,8 @@ public class PlayerController_v6 : MonoBehaviour
         string filePath = Application.persistentDataPath + "/localHighscore.dat";
         if (File.Exists(filePath))
         {
-            BinaryFormatter bf = new BinaryFormatter();
             FileStream file = File.Open(filePath, FileMode.Open);
-            List<HighScoreData> dataList = (List<HighScoreData>)bf.Deserialize(file);
+            List<HighScoreData> dataList = HighScoreData.ReadList(file);
             highScore = dataList[0].score;
             file.Close();
         } else

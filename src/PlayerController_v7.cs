@@ -4,8 +4,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 using System.IO;
-using System.Runtime.Serialization;
-using System.Runtime.Serialization.Formatters.Binary;
 
 public class PlayerController_v7 : MonoBehaviour {
     private enum GearState { low, high }
@@ -590,28 +588,14 @@ public class PlayerController_v7 : MonoBehaviour {
     private void Load() {
         string path = Application.persistentDataPath + "/localHighscore.dat";
         if (File.Exists(path)) {
-            BinaryFormatter bf = new BinaryFormatter();
-            bf.Binder = new HighScoreBinder();
             FileStream file = File.Open(path, FileMode.Open);
-            List<HighScoreData> hsList = (List<HighScoreData>)bf.Deserialize(file);
+            List<HighScoreData> hsList = HighScoreData.ReadList(file);
             // The first entry in the stored list is read as the high score. The stream is closed
-            // only after deserializing succeeds.
+            // only after reading succeeds.
             highScore = hsList[0].score;
             file.Close();
         } else {
             highScore = 0;
-        }
-    }
-
-    // Only the high score list and its entries may be read from the file
-    private sealed class HighScoreBinder : SerializationBinder {
-        public override System.Type BindToType(string assemblyName, string typeName) {
-            System.Type type = System.Type.GetType(typeName + ", " + assemblyName);
-            if (type == typeof(List<HighScoreData>) || type == typeof(HighScoreData) || type == typeof(HighScoreData[])
-                || (type != null && (type.IsPrimitive || type == typeof(string)))) {
-                return type;
-            }
-            throw new SerializationException("Unexpected type in high score file: " + typeName);
         }
     }
 
