@@ -142,9 +142,7 @@ public class AIShatterController : MonoBehaviour {
                 }
 
                 timer += Time.fixedDeltaTime;
-                // The return ends on shatterDuration rather than returnDuration, so if the two
-                // differ, progress stops short of or overshoots 1.
-                if (timer >= shatterDuration)
+                if (timer >= returnDuration)
                 {
                     timer = 0f;
                     currentState = ShatterState.pausing;

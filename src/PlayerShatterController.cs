@@ -110,7 +110,7 @@ public class PlayerShatterController : MonoBehaviour {
                     j++;
                 }
                 timer += Time.fixedDeltaTime;
-                if (timer >= shatterDuration) {
+                if (timer >= returnDuration) {
                     timer = 0.0f;
                     currentState = ShatterState.pausing;
                     // Reactivating the player triggers its OnEnable, which begins the recover fade
