@@ -50,6 +50,7 @@ namespace UnityEngine
             destroyed.Clear();
             asyncLoads.Clear();
             pendingLoad = null;
+            UI.InputField.focused = null;
             Physics.Clear();
             Scene = scene;
             building = true;
