@@ -20,15 +20,17 @@ public static class Scenes
 
     /// <summary>
     /// The track, seen from above (x right, z ahead), shared by every race scene. The car starts at
-    /// the origin facing +z, crosses Finish (z 9..11, x -10..70) and goes up the left lane past the
-    /// Orange strip (x -8..-4, z 30..110), the Ring (z 70) and the Sign (x 4..6, z 99..101). TurnStart
-    /// (x -5..5, z 149..151) starts a right-hand U-turn about CornerOrigin (15, 0, 150); StraightStart
-    /// (x 5..55, z 145..147) ends it on the way back down, and Finish again ends the lap.
+    /// the origin facing +z on the Road (x -20..80, z -25..175, below the strip), crosses Finish
+    /// (z 9..11, x -10..70) and goes up the left lane past the Orange strip (x -8..-4, z 30..110),
+    /// the Ring (z 70) and the Sign (x 4..6, z 99..101). TurnStart (x -5..5, z 149..151) starts a
+    /// right-hand U-turn about CornerOrigin (15, 0, 150); StraightStart (x 5..55, z 145..147) ends it
+    /// on the way back down, and Finish again ends the lap.
     /// </summary>
     private static (GameObject origin, GameObject turnStart, GameObject straightStart) Track()
     {
         Box(Obj("Finish", 30, 0, 10, "Finish"), 80, 4, 2, true);
         Box(Obj("Orange", -6, -1, 70, "Orange"), 4, 0.2f, 80, false);
+        Box(Obj("Road", 30, -1.2f, 75), 100, 0.2f, 200, false);
         Box(Obj("Sign", 5, 0, 100, "Sign"), 2, 4, 2, true);
         GameObject ring = Obj("Ring", 0, 1, 70, "Ring");
         Box(ring, 6, 6, 1, true);

@@ -116,16 +116,21 @@ public class AIShatterController : MonoBehaviour {
                 }
 
                 timer += Time.fixedDeltaTime;
-                // The outward phase skips pausing and goes straight to returning.
+                // The outward phase holds for pauseDuration before returning.
                 if (timer >= shatterDuration)
                 {
                     timer = 0f;
-                    currentState = ShatterState.returning;
+                    currentState = ShatterState.pausing;
                 }
 
                 break;
             case ShatterState.pausing:            
-
+                timer += Time.fixedDeltaTime;
+                if (timer >= pauseDuration)
+                {
+                    timer = 0f;
+                    currentState = ShatterState.returning;
+                }
                 break;
             case ShatterState.returning:
                 stopSound(shatterAudio);

@@ -22,11 +22,9 @@ public class CameraController_v2 : MonoBehaviour
 
     void followTarget()
     {
-        // With fixedDeltaTime 0.02 and accelDelay 2, t is 0.01 before smoothstep and about 0.0003
-        // after.
+        // With fixedDeltaTime 0.02 and accelDelay 2, t is 0.01, so the position closes about
+        // 63% of the gap in accelDelay seconds.
         float actualAccelDelay = Time.fixedDeltaTime / accelDelay;
-        // Smoothstep of a small t shrinks it sharply, so the position follows very softly.
-        actualAccelDelay = actualAccelDelay * actualAccelDelay * (3f - 2f * actualAccelDelay);
 
         transform.position = Vector3.Lerp(transform.position, 
             targetToFollow.transform.position + transform.forward * horizontalOffset + transform.up * verticalOffset, actualAccelDelay);

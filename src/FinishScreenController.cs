@@ -128,10 +128,9 @@ public class FinishScreenController : MonoBehaviour {
             {
                 gotItMessage(1);
             }
-            if (flashTimer >= 30)
+            // The save is written once; the scene may take several frames to switch after this.
+            if (flashTimer >= 30 && !loadTrackScene.allowSceneActivation)
             {
-                // This runs on every frame once the timer passes 30, so the save may be written
-                // more than once before the scene switches.
                 addToSave();
                 loadTrackScene.allowSceneActivation = true;
             }
@@ -220,9 +219,15 @@ public class FinishScreenController : MonoBehaviour {
         if (File.Exists(savePath))
         {
             FileStream file = File.Open(savePath, FileMode.Open);
-            sortedHighScore = HighScoreData.ReadList(file);
-            sortedHighScore.Sort((x,y) => x.score != y.score ? y.score.CompareTo(x.score) : string.Compare(x.name, y.name, StringComparison.OrdinalIgnoreCase));
-            file.Close();
+            try
+            {
+                sortedHighScore = HighScoreData.ReadList(file);
+                sortedHighScore.Sort((x,y) => x.score != y.score ? y.score.CompareTo(x.score) : string.Compare(x.name, y.name, StringComparison.OrdinalIgnoreCase));
+            }
+            finally
+            {
+                file.Close();
+            }
         }
         else
         {

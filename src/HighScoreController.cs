@@ -91,8 +91,15 @@ public class HighScoreController : MonoBehaviour
         {
             print("Loading the File");
             FileStream file = File.Open(savePath, FileMode.Open);
-            List<HighScoreData> l = HighScoreData.ReadList(file);
-            file.Close();
+            List<HighScoreData> l;
+            try
+            {
+                l = HighScoreData.ReadList(file);
+            }
+            finally
+            {
+                file.Close();
+            }
             // Entries are appended unsorted; the finish screen sorts them when it loads the file.
             l.Add(new HighScoreData(playerName, playerScore));
 
@@ -118,9 +125,15 @@ public class HighScoreController : MonoBehaviour
         if (File.Exists(savePath))
         {
             FileStream file = File.Open(savePath, FileMode.Open);
-            List<HighScoreData> l = HighScoreData.ReadList(file);
-            print(l.Count);
-            file.Close();
+            try
+            {
+                List<HighScoreData> l = HighScoreData.ReadList(file);
+                print(l.Count);
+            }
+            finally
+            {
+                file.Close();
+            }
         }
     }
 }

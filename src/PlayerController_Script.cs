@@ -40,9 +40,6 @@ public class PlayerController_Script : MonoBehaviour
 
         CharacterController controller = GetComponent<CharacterController>();
 
-        // Position is advanced twice, once directly and once through the controller, so the
-        // effective speed is about double.
-        transform.position += transform.forward * speed * Time.fixedDeltaTime;
         controller.Move (this.gameObject.transform.forward * speed * Time.deltaTime);
 
 

@@ -150,10 +150,8 @@ public class PlayerController_v2 : MonoBehaviour {
     private void updateOrangeRaycast() {
         Ray ray = new Ray(transform.position + (Vector3.up * 2), Vector3.down);
         RaycastHit hit;
-        if (Physics.Raycast(ray, out hit, 10)) {
-            if (hit.transform.tag == "Orange") {
-                maxSpeed = 15;
-            }
+        if (Physics.Raycast(ray, out hit, 10) && hit.transform.tag == "Orange") {
+            maxSpeed = 15;
         }
         else {
             if (maxGear) {
@@ -202,9 +200,13 @@ public class PlayerController_v2 : MonoBehaviour {
         if (System.IO.File.Exists(filePath)) {
             print("Loading the File");
             System.IO.FileStream openFile = System.IO.File.Open(filePath, System.IO.FileMode.Open);
-            List<HighScoreData> loadScores = HighScoreData.ReadList(openFile);
-
-            openFile.Close();
+            List<HighScoreData> loadScores;
+            try {
+                loadScores = HighScoreData.ReadList(openFile);
+            }
+            finally {
+                openFile.Close();
+            }
 
             loadScores.Add(new HighScoreData(playerName, playerScore));
 
@@ -226,10 +228,13 @@ public class PlayerController_v2 : MonoBehaviour {
         string filePath = Application.persistentDataPath + "/localHighscore.dat";
         if (System.IO.File.Exists(filePath)) {
             System.IO.FileStream openFile = System.IO.File.Open(filePath, System.IO.FileMode.Open);
-            List<HighScoreData> loadScores = HighScoreData.ReadList(openFile);
-            print(loadScores.Count);
-
-            openFile.Close();
+            try {
+                List<HighScoreData> loadScores = HighScoreData.ReadList(openFile);
+                print(loadScores.Count);
+            }
+            finally {
+                openFile.Close();
+            }
         }
     }
 

@@ -200,11 +200,8 @@ public class PlayerController_v4 : MonoBehaviour {
 
         Ray ray = new Ray(transform.position + (Vector3.up * 2), Vector3.down);
         RaycastHit hit;
-        if (Physics.Raycast(ray, out hit, 10)) {
-            if (hit.transform.tag == "Orange") {
-                changeRotateAndSpeed(sidelineRotateDegree, sidelineMaxSpeed);
-            }
-
+        if (Physics.Raycast(ray, out hit, 10) && hit.transform.tag == "Orange") {
+            changeRotateAndSpeed(sidelineRotateDegree, sidelineMaxSpeed);
         }
         else {
             updateGear();
@@ -362,10 +359,13 @@ public class PlayerController_v4 : MonoBehaviour {
         string filePath = Application.persistentDataPath + "/localHighscore.dat";
         if (File.Exists(filePath)) {
             FileStream openFile = File.Open(filePath, FileMode.Open);
-            System.Collections.Generic.List<HighScoreData> loadScores = HighScoreData.ReadList(openFile);
-            highScore = loadScores[0].score;
-
-            openFile.Close();
+            try {
+                System.Collections.Generic.List<HighScoreData> loadScores = HighScoreData.ReadList(openFile);
+                highScore = loadScores[0].score;
+            }
+            finally {
+                openFile.Close();
+            }
         }
         else {
             highScore = 0;

@@ -226,7 +226,7 @@ public class PlayerController_v6 : MonoBehaviour
                 }
                 else
                 {
-                    audioMusic.volume = lightFadeTimer * 0.6f;
+                    audioMusic.volume = lightFadeTimer / recoverTime * 0.6f;
                     foreach (Light l in lights)
                     {
                         l.intensity = lightFadeTimer / recoverTime;
@@ -324,7 +324,7 @@ public class PlayerController_v6 : MonoBehaviour
     void updateUI()
     {
         long time = maxLapTime - timer.ElapsedMilliseconds / 1000;
-        if (time <= 0)
+        if (time <= 0 && currentState != PlayerState.finish)
         {
             currentState = PlayerState.finish;
             speedHolder = speed;
@@ -374,12 +374,9 @@ public class PlayerController_v6 : MonoBehaviour
     {
         RaycastHit hit;
         Ray ray = new Ray(transform.position + Vector3.up * 2f, Vector3.down);
-        if (Physics.Raycast(ray, out hit, 10f))
+        if (Physics.Raycast(ray, out hit, 10f) && hit.transform.tag == "Orange")
         {
-            if (hit.transform.tag == "Orange")
-            {
-                changeRotateAndSpeed(sidelineRotateDegree, sidelineMaxSpeed);
-            }
+            changeRotateAndSpeed(sidelineRotateDegree, sidelineMaxSpeed);
         }
         else
         {
@@ -445,6 +442,8 @@ public class PlayerController_v6 : MonoBehaviour
                     {
                         SceneManager.LoadScene(PlayerStats.FinishSceneName);
                     }
+                    // Later steps before the scene opens would see Level changed and load another.
+                    enabled = false;
                 }
 
                 break;
@@ -546,7 +545,8 @@ public class PlayerController_v6 : MonoBehaviour
     {
         if (Input.GetKeyDown(KeyCode.I))
         {
-            GameObject marker = Instantiate(new GameObject(), transform.position, Quaternion.identity);
+            GameObject marker = new GameObject();
+            marker.transform.position = transform.position;
             marker.name = "Marker";
             print(transform.position);
         }
@@ -601,7 +601,8 @@ public class PlayerController_v6 : MonoBehaviour
             {
                 case PlayerState.ready: currentState = PlayerState.straight; break;
                 case PlayerState.straight:
-                case PlayerState.turn: currentState = PlayerState.finish; speedHolder = speed;  break;
+                case PlayerState.turn:
+                case PlayerState.boosted: currentState = PlayerState.finish; speedHolder = speed;  break;
             }
 
         }
@@ -664,9 +665,15 @@ public class PlayerController_v6 : MonoBehaviour
         if (File.Exists(filePath))
         {
             FileStream file = File.Open(filePath, FileMode.Open);
-            List<HighScoreData> dataList = HighScoreData.ReadList(file);
-            highScore = dataList[0].score;
-            file.Close();
+            try
+            {
+                List<HighScoreData> dataList = HighScoreData.ReadList(file);
+                highScore = dataList[0].score;
+            }
+            finally
+            {
+                file.Close();
+            }
         } else
         {
             highScore = 0;

@@ -208,9 +208,9 @@ public class PlayerController_v7 : MonoBehaviour {
                     currentState = PlayerState.straight;
                     lightFadeTimer = 0;
                 } else {
-                    // Music volume rises at 0.6 per second, and lights brighten in step with
-                    // recoverTime. Reaching recoverTime sets both to full and hands control back.
-                    audioMusic.volume = lightFadeTimer * 0.6f;
+                    // Music volume rises to 0.6 and lights brighten in step with recoverTime.
+                    // Reaching recoverTime sets both to full and hands control back.
+                    audioMusic.volume = lightFadeTimer / recoverTime * 0.6f;
                     foreach (Light currentLight in lights) {
                         currentLight.intensity = lightFadeTimer / recoverTime;
                     }
@@ -308,7 +308,7 @@ public class PlayerController_v7 : MonoBehaviour {
     private void updateUI() {
         // Whole seconds only, so the lap ends once maxLapTime full seconds have passed.
         long remainingTime = maxLapTime - (long)(timer.ElapsedMilliseconds / 1000);
-        if (remainingTime <= 0) {
+        if (remainingTime <= 0 && currentState != PlayerState.finish) {
             currentState = PlayerState.finish;
             speedHolder = speed;
         }
@@ -352,12 +352,10 @@ public class PlayerController_v7 : MonoBehaviour {
     private void updateRoadRaycast() {
         Ray ray = new Ray(transform.position + Vector3.up * 2.0f, Vector3.down);
         RaycastHit hit;
-        // A hit tagged Orange swaps in the sideline turn rate and top speed. When nothing is hit
-        // within 10 units of a point 2 units above the car, the current gear's values apply again.
-        if (Physics.Raycast(ray, out hit, 10.0f)) {
-            if (hit.transform.tag == "Orange") {
-                changeRotateAndSpeed(sidelineRotateDegree, sidelineMaxSpeed);
-            }
+        // A hit tagged Orange within 10 units of a point 2 units above the car swaps in the
+        // sideline turn rate and top speed. Anywhere else the current gear's values apply again.
+        if (Physics.Raycast(ray, out hit, 10.0f) && hit.transform.tag == "Orange") {
+            changeRotateAndSpeed(sidelineRotateDegree, sidelineMaxSpeed);
         } else {
             updateGear();
         }
@@ -408,6 +406,8 @@ public class PlayerController_v7 : MonoBehaviour {
                     } else {
                         SceneManager.LoadScene(PlayerStats.FinishSceneName);
                     }
+                    // Later steps before the scene opens would see Level changed and load another.
+                    enabled = false;
                 }
                 break;
             // Update End screen
@@ -486,7 +486,8 @@ public class PlayerController_v7 : MonoBehaviour {
     private void checkPlaceMarker() {
         // For Straight road
         if (Input.GetKeyDown(KeyCode.I)) {
-            GameObject g = Instantiate(new GameObject(), transform.position, Quaternion.identity);
+            GameObject g = new GameObject();
+            g.transform.position = transform.position;
             g.name = "Marker";
             print(transform.position);
         }
@@ -589,11 +590,13 @@ public class PlayerController_v7 : MonoBehaviour {
         string path = Application.persistentDataPath + "/localHighscore.dat";
         if (File.Exists(path)) {
             FileStream file = File.Open(path, FileMode.Open);
-            List<HighScoreData> hsList = HighScoreData.ReadList(file);
-            // The first entry in the stored list is read as the high score. The stream is closed
-            // only after reading succeeds.
-            highScore = hsList[0].score;
-            file.Close();
+            try {
+                List<HighScoreData> hsList = HighScoreData.ReadList(file);
+                // The first entry in the stored list is read as the high score.
+                highScore = hsList[0].score;
+            } finally {
+                file.Close();
+            }
         } else {
             highScore = 0;
         }

@@ -91,10 +91,15 @@ public class PlayerShatterController : MonoBehaviour {
                 timer += Time.fixedDeltaTime;
                 if (timer >= shatterDuration) {
                     timer = 0.0f;
-                    currentState = ShatterState.returning;
+                    currentState = ShatterState.pausing;
                 }
                 break;
             case ShatterState.pausing:
+                timer += Time.fixedDeltaTime;
+                if (timer >= pauseDuration) {
+                    timer = 0.0f;
+                    currentState = ShatterState.returning;
+                }
                 break;
             case ShatterState.returning:
                 stopSound(shatterAudio);

@@ -32,6 +32,19 @@ public class LevelTwoTests : GameTest
     }
 
     [Fact]
+    public void CrossingFinishWhileBoostedEndsTheRace()
+    {
+        PlayerStats.Level = 1;
+        Engine.Open(PlayerStats.LevelTwoSceneName);
+        Countdown();
+        Run(335, W);
+        Run(65, W, D);
+        RunUntil(() => Car.position.z < 30, 300, W);
+        Run(1, Q, W);
+        RunUntil(() => Engine.Scene == PlayerStats.FinishSceneName, 200, W);
+    }
+
+    [Fact]
     public void QDoesNothingAtLevelZero()
     {
         Engine.Open(PlayerStats.LevelTwoSceneName);

@@ -25,7 +25,7 @@ public class PrototypeTests : GameTest
     [Fact]
     public void RReloadsTrackScene()
     {
-        Run(50, W);
+        Run(70, W);
         Assert.True(Car.position.z > 10);
         Run(1, KeyCode.R);
         Assert.Equal(("TrackScene", 0f), (Engine.Scene, Car.position.z));
@@ -34,7 +34,7 @@ public class PrototypeTests : GameTest
     [Fact]
     public void NodesAreDroppedUnderNodeGroupEachTimeTheCarMovesFartherThanTheDistance()
     {
-        Run(100, W);
+        Run(200, W);
         Transform group = Find("NodeGroup").transform;
         Assert.True(group.childCount >= 5);
         for (int i = 0; i < group.childCount; i++)

@@ -65,7 +65,7 @@ public class RaceTests : GameTest
     }
 
     [Fact]
-    public void OrangeStripSetsTheSidelineTurnRateAndTopSpeed()
+    public void OrangeStripSetsTheSidelineTurnRateAndTopSpeedUntilTheCarIsBackOnTheRoad()
     {
         Countdown();
         Run(100, W);
@@ -77,6 +77,19 @@ public class RaceTests : GameTest
         Run(50, W);
         Assert.InRange(Car.position.x, -8, -4);
         Assert.Equal(10, Speed);
+        Run(20, W, D);
+        RunUntil(() => Car.position.x > -3, 100, W);
+        Run(20, W);
+        Assert.True(Speed > 15);
+    }
+
+    [Fact]
+    public void CameraCatchesUpWithTheStoppedCarWithinSeconds()
+    {
+        Countdown();
+        Run(100, W);
+        Run(400);
+        Assert.InRange(Find("Camera").transform.position.z, Car.position.z - 8, Car.position.z - 6);
     }
 
     [Fact]
@@ -137,8 +150,8 @@ public class RaceTests : GameTest
         Assert.Equal(1, PlayerStats.DeathCount);
         Assert.False(Find("Sign").activeInHierarchy);
         GameObject wreck = Find("ShatteredCar(Clone)");
-        Run(70);
-        // The wreck flies apart for 1 s and comes back together in 0.6 s.
+        Run(95);
+        // The wreck flies apart for 1 s, holds for 0.5 s and comes back together in 0.6 s.
         Assert.False(Find("Car").activeInHierarchy);
         string stop = wreck.transform.position.ToString();
         Run(15);
@@ -163,7 +176,7 @@ public class RaceTests : GameTest
         RunUntil(() => !Find("AI").activeInHierarchy, 60, W);
         Assert.Equal(1, PlayerStats.DeathCount);
         Assert.True(Find("ShatteredAI(Clone)").activeInHierarchy);
-        Run(70);
+        Run(95);
         Assert.False(Find("AI").activeInHierarchy);
         RunUntil(() => Find("AI").activeInHierarchy, 15);
         Assert.Contains("True", log);

@@ -157,6 +157,8 @@ namespace UnityEngine
     {
         private static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
         private bool started;
+        /// <summary>A disabled script gets no Start, FixedUpdate or Update.</summary>
+        public bool enabled = true;
 
         public static void print(object message)
         {
@@ -183,6 +185,7 @@ namespace UnityEngine
         /// <summary>Runs a per-frame message, with Start first the first time.</summary>
         internal void Run(string message)
         {
+            if (!enabled) return;
             if (!started)
             {
                 started = true;
