@@ -172,7 +172,7 @@ public class AIShatterController : MonoBehaviour {
 
     AudioSource AddAudio(AudioClip clip, bool loop, bool playAwake, float vol)
     {
-        AudioSource newAudio = (AudioSource)gameObject.AddComponent<AudioSource>();
+        AudioSource newAudio = gameObject.AddComponent<AudioSource>();
         newAudio.clip = clip;
         newAudio.loop = loop;
         newAudio.playOnAwake = playAwake;

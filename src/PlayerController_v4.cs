@@ -149,7 +149,7 @@ public class PlayerController_v4 : MonoBehaviour {
     }
     private void updateUI() {
 
-        long remainingTime = maxLapTime - ((long)timer.ElapsedMilliseconds / 1000);
+        long remainingTime = maxLapTime - (timer.ElapsedMilliseconds / 1000);
 
         if (remainingTime <= 0) {
             currentState = PlayerState.finish;
@@ -328,7 +328,7 @@ public class PlayerController_v4 : MonoBehaviour {
         if (other.tag == "TurnStart") {
             TurnTriggerController ttc = other.GetComponent<TurnTriggerController>();
             float startDegree = 0.1f;
-            float speedRatio = startDegree + 1.2f * (1f - (float)speed / (float)maxSpeed);
+            float speedRatio = startDegree + 1.2f * (1f - speed / maxSpeed);
 
             speedRatio = Mathf.Clamp(speedRatio, 0f, 1f);
 

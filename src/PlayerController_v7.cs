@@ -307,7 +307,7 @@ public class PlayerController_v7 : MonoBehaviour {
     
     private void updateUI() {
         // Whole seconds only, so the lap ends once maxLapTime full seconds have passed.
-        long remainingTime = maxLapTime - (long)(timer.ElapsedMilliseconds / 1000);
+        long remainingTime = maxLapTime - timer.ElapsedMilliseconds / 1000;
         if (remainingTime <= 0 && currentState != PlayerState.finish) {
             currentState = PlayerState.finish;
             speedHolder = speed;
