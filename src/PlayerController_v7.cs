@@ -223,15 +223,14 @@ public class PlayerController_v7 : MonoBehaviour {
     private void updatePrepareState() {
         MeshRenderer[] lightRenderer = startRing.GetComponentsInChildren<MeshRenderer>();
         Color baseColor = new Color(0.0f, 0.9586205f, 1.0f);
-        // LinearToGammaSpace(0) is 0 and LinearToGammaSpace(1) is 1, so lightUpColor is black
-        // (emission off) and lightDownColor is the full base colour. Every frame starts by turning
-        // all ring lights off, and each countdown step then re-lights the ones it has reached.
-        Color lightUpColor = baseColor * Mathf.LinearToGammaSpace(0.0f);
-        Color lightDownColor = baseColor * Mathf.LinearToGammaSpace(1.0f);
-        startRing.GetComponent<MeshRenderer>().materials[1].SetColor("_EmissionColor", lightUpColor);
-        lightRenderer[1].material.SetColor("_EmissionColor", lightUpColor);
-        lightRenderer[2].material.SetColor("_EmissionColor", lightUpColor);
-        lightRenderer[3].material.SetColor("_EmissionColor", lightUpColor);
+        // Every frame starts by turning all ring lights off, and each countdown step then re-lights
+        // the ones it has reached.
+        Color lightOffColor = baseColor * Mathf.LinearToGammaSpace(0.0f);
+        Color lightOnColor = baseColor * Mathf.LinearToGammaSpace(1.0f);
+        startRing.GetComponent<MeshRenderer>().materials[1].SetColor("_EmissionColor", lightOffColor);
+        lightRenderer[1].material.SetColor("_EmissionColor", lightOffColor);
+        lightRenderer[2].material.SetColor("_EmissionColor", lightOffColor);
+        lightRenderer[3].material.SetColor("_EmissionColor", lightOffColor);
 
         // Visual cue: Countdown timer
         countDownTimer += Time.deltaTime;
@@ -251,7 +250,7 @@ public class PlayerController_v7 : MonoBehaviour {
                 }
                 break;
             case CountDownState.three:
-                lightRenderer[1].material.SetColor("_EmissionColor", lightDownColor);
+                lightRenderer[1].material.SetColor("_EmissionColor", lightOnColor);
                 if (countDownTimer >= 1.0f) {
                     // Subtracting instead of zeroing keeps the overshoot, so each light step stays
                     // close to 1 s apart whatever the frame rate.
@@ -260,19 +259,19 @@ public class PlayerController_v7 : MonoBehaviour {
                 }
                 break;
             case CountDownState.two:
-                lightRenderer[2].material.SetColor("_EmissionColor", lightDownColor);
+                lightRenderer[2].material.SetColor("_EmissionColor", lightOnColor);
                 if (countDownTimer >= 1.0f) {
                     countDownTimer -= 1.0f;
                     currentCountDownState = CountDownState.one;
                 }
                 break;
             case CountDownState.one:
-                lightRenderer[3].material.SetColor("_EmissionColor", lightDownColor);
+                lightRenderer[3].material.SetColor("_EmissionColor", lightOnColor);
                 if (countDownTimer >= 1.0f) {
-                    lightRenderer[1].material.SetColor("_EmissionColor", lightDownColor);
-                    lightRenderer[2].material.SetColor("_EmissionColor", lightDownColor);
-                    lightRenderer[3].material.SetColor("_EmissionColor", lightDownColor);
-                    startRing.GetComponent<MeshRenderer>().materials[1].SetColor("_EmissionColor", lightDownColor);
+                    lightRenderer[1].material.SetColor("_EmissionColor", lightOnColor);
+                    lightRenderer[2].material.SetColor("_EmissionColor", lightOnColor);
+                    lightRenderer[3].material.SetColor("_EmissionColor", lightOnColor);
+                    startRing.GetComponent<MeshRenderer>().materials[1].SetColor("_EmissionColor", lightOnColor);
                     countDownTimer -= 1.0f;
                     currentState = PlayerState.ready;
                     playSound(audioMusic);
