@@ -164,7 +164,7 @@ public class AIShatterController : MonoBehaviour {
         }
     }
 
-    public void sertOriginal(GameObject o)
+    public void setOriginal(GameObject o)
     {
         original = o;
     }

@@ -92,7 +92,7 @@ public class AiController : MonoBehaviour
         GameObject instance = Instantiate(shatteredAI, transform.position, Quaternion.identity);
         instance.transform.position = transform.position;
         instance.transform.localRotation = transform.localRotation;
-        instance.GetComponent<AIShatterController>().sertOriginal(gameObject);
+        instance.GetComponent<AIShatterController>().setOriginal(gameObject);
         instance.GetComponent<AIShatterController>().StartShattering(speed, breakTime);
         gameObject.SetActive(false);
     }
