@@ -55,12 +55,12 @@ public class AiController : MonoBehaviour
         if (recovring)
         {
             lightFadeTimer += Time.deltaTime;
-            Light[] del = GetComponentsInChildren<Light>();
+            Light[] lights = GetComponentsInChildren<Light>();
             // Once the ramp is complete, lights are pinned at full so rounding never leaves them
             // slightly dim.
             if (lightFadeTimer >= recoverTime)
             {
-                foreach(Light light in del)
+                foreach(Light light in lights)
                 {
                     light.intensity = 1; 
                 }
@@ -68,7 +68,7 @@ public class AiController : MonoBehaviour
                 lightFadeTimer = 0;
                 return;
             }
-            foreach (Light light in del)
+            foreach (Light light in lights)
             {
                 // With recoverTime 2 and 0.5 seconds elapsed, intensity is 0.25.
                 light.intensity = lightFadeTimer / recoverTime; 

@@ -156,7 +156,7 @@ public class PlayerController_v4 : MonoBehaviour {
         }
         canvasUI.updateTime(string.Empty + remainingTime);
 
-        long min = (timer.ElapsedMilliseconds / 1000);
+        long seconds = (timer.ElapsedMilliseconds / 1000);
         string msec = (timer.ElapsedMilliseconds % 1000 / 10).ToString();
 
         {
@@ -166,7 +166,7 @@ public class PlayerController_v4 : MonoBehaviour {
             }
         }
 
-        canvasUI.updateLapTime(min.ToString() + '\'' + msec);
+        canvasUI.updateLapTime(seconds.ToString() + '\'' + msec);
 
         canvasUI.updateSpeed(speed.ToString());
         canvasUI.updateHighScore(Mathf.Max(playerScore, highScore).ToString());
@@ -327,8 +327,8 @@ public class PlayerController_v4 : MonoBehaviour {
         }
         if (other.tag == "TurnStart") {
             TurnTriggerController ttc = other.GetComponent<TurnTriggerController>();
-            float startDegree = 0.1f;
-            float speedRatio = startDegree + 1.2f * (1f - speed / maxSpeed);
+            float baseRatio = 0.1f;
+            float speedRatio = baseRatio + 1.2f * (1f - speed / maxSpeed);
 
             speedRatio = Mathf.Clamp(speedRatio, 0f, 1f);
 

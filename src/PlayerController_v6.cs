@@ -241,14 +241,14 @@ public class PlayerController_v6 : MonoBehaviour
 
     void updatePrepareState()
     {
-        MeshRenderer[] n = startRing.GetComponentsInChildren<MeshRenderer>();
-        Color col2 = new Color(0f, 0.9586205f, 1f);
-        Color off = col2 * Mathf.LinearToGammaSpace(0);
-        Color on = col2 * Mathf.LinearToGammaSpace(1f);
+        MeshRenderer[] lightRenderer = startRing.GetComponentsInChildren<MeshRenderer>();
+        Color baseColor = new Color(0f, 0.9586205f, 1f);
+        Color off = baseColor * Mathf.LinearToGammaSpace(0);
+        Color on = baseColor * Mathf.LinearToGammaSpace(1f);
         startRing.GetComponent<MeshRenderer>().materials[1].SetColor("_EmissionColor", off);
-        n[1].material.SetColor("_EmissionColor", off);
-        n[2].material.SetColor("_EmissionColor", off);
-        n[3].material.SetColor("_EmissionColor", off);
+        lightRenderer[1].material.SetColor("_EmissionColor", off);
+        lightRenderer[2].material.SetColor("_EmissionColor", off);
+        lightRenderer[3].material.SetColor("_EmissionColor", off);
         countDownTimer += Time.deltaTime;
         switch (currentCountDownState)
         {
@@ -266,7 +266,7 @@ public class PlayerController_v6 : MonoBehaviour
                 }
                 break;
             case CountDownState.three:
-                n[1].material.SetColor("_EmissionColor", on);
+                lightRenderer[1].material.SetColor("_EmissionColor", on);
                 if (countDownTimer >= 1)
                 {
                     countDownTimer -= 1;
@@ -275,7 +275,7 @@ public class PlayerController_v6 : MonoBehaviour
                 break;
 
             case CountDownState.two:
-                n[2].material.SetColor("_EmissionColor", on);
+                lightRenderer[2].material.SetColor("_EmissionColor", on);
                 if (countDownTimer >= 1)
                 {
                     countDownTimer -= 1;
@@ -284,12 +284,12 @@ public class PlayerController_v6 : MonoBehaviour
                 break;
 
             case CountDownState.one:
-                n[3].material.SetColor("_EmissionColor", on);
+                lightRenderer[3].material.SetColor("_EmissionColor", on);
                 if (countDownTimer >= 1)
                 {
-                    n[1].material.SetColor("_EmissionColor", on);
-                    n[2].material.SetColor("_EmissionColor", on);
-                    n[3].material.SetColor("_EmissionColor", on);
+                    lightRenderer[1].material.SetColor("_EmissionColor", on);
+                    lightRenderer[2].material.SetColor("_EmissionColor", on);
+                    lightRenderer[3].material.SetColor("_EmissionColor", on);
                     startRing.GetComponent<MeshRenderer>().materials[1].SetColor("_EmissionColor", on);
                     countDownTimer -= 1;
                     currentState = PlayerState.ready;
@@ -330,15 +330,15 @@ public class PlayerController_v6 : MonoBehaviour
             speedHolder = speed;
         }
         canvasUI.updateTime(string.Empty + time);
-        string arg1 = (timer.ElapsedMilliseconds / 1000).ToString();
-        string arg2 = (timer.ElapsedMilliseconds % 1000 / 10).ToString();
+        string seconds = (timer.ElapsedMilliseconds / 1000).ToString();
+        string hundredths = (timer.ElapsedMilliseconds % 1000 / 10).ToString();
         int maxPadding = 2;
-        int padding = maxPadding - arg2.Length;
+        int padding = maxPadding - hundredths.Length;
         for(int i = 0; i < padding; i++)
         {
-            arg2 = '0' + arg2;
+            hundredths = '0' + hundredths;
         }
-        canvasUI.updateLapTime(arg1 + "'" + arg2);
+        canvasUI.updateLapTime(seconds + "'" + hundredths);
         canvasUI.updateSpeed(Mathf.FloorToInt(speed).ToString());
         canvasUI.updateHighScore(Mathf.Max(playerScore, highScore).ToString());
         canvasUI.updateScore(playerScore.ToString());
@@ -609,10 +609,10 @@ public class PlayerController_v6 : MonoBehaviour
         if (other.tag == "TurnStart")
         {
             TurnTriggerController t = other.GetComponent<TurnTriggerController>();
-            float x = 0.1f;
-            float y = x + (1 - (speed / maxSpeed)) * 1.2f;
-            y = Mathf.Clamp(y, 0, 1);
-            setCorner(t.degree * t.supportRatio * y, t.arcLength);
+            float baseRatio = 0.1f;
+            float speedRatio = baseRatio + (1 - (speed / maxSpeed)) * 1.2f;
+            speedRatio = Mathf.Clamp(speedRatio, 0, 1);
+            setCorner(t.degree * t.supportRatio * speedRatio, t.arcLength);
             currentState = PlayerState.turn;
         }
 
